@@ -57,7 +57,7 @@ namespace Privabex.DB.SQLite
         private int CurrentReader;
 
         private bool IsDispose = false;
-        public Hashtable MessageError { get; set; }
+        public Hashtable MessageError { get; set; } = new Hashtable();
         #endregion
         #region "PROPERTY"
         protected int Timeout
@@ -295,6 +295,7 @@ namespace Privabex.DB.SQLite
             _command[CurrentCommand].CommandTimeout = this.Timeout;
             _command[CurrentCommand].CommandType = CommandType.Text;
             _command[CurrentCommand].Parameters.Clear();
+            foreach (KeyValuePair<string, object> _p in GetParameters()) { AddInputParameter(_p.Key, _p.Value); }
         }
         protected bool ExecuteReader()
         {
@@ -1164,7 +1165,7 @@ namespace Privabex.DB.SQLite
                 var objValue = _Reader[CurrentReader].Reader[_ParaName];
                 if (Convert.IsDBNull(objValue)) { return null; }
                 else if (objValue is string) { return StringToDatetime(objValue.ToString()); }
-                return (DateTime?)ConvertValue(objValue, typeof(DateTime?));
+                return (DateTime?)ConvertValue(objValue, typeof(DateTime));
             }
             return null;
         }
@@ -1610,7 +1611,7 @@ namespace Privabex.DB.SQLite
         }
         protected override T ExecuteObjectRow()
         {
-            return ExecuteRow<T>();
+            return ExecuteRowText<T>(GetSql());
         }
         protected override List<Dictionary<string, object>> ExecuteDictionary()
         {
@@ -1639,6 +1640,10 @@ namespace Privabex.DB.SQLite
         protected override Tsource ExecuteObjectScalar<Tsource>()
         {
             return ExecuteScalarText<Tsource>(GetSql());
+        }
+        protected override DataSet ExecuteDataSet()
+        {
+            return GetDataSet(GetSql());
         }
         #endregion
     }

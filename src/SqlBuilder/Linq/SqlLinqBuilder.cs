@@ -84,9 +84,9 @@ namespace Privabex.DB.SqlBuilder.Linq
         }
         public bool Insert(T entity)
         {
-            List<string> _columns = Columns().Select(s => s.Name).ToList();
-            List<string> _values = Columns().Select(s => AddParameter(s.GetValue(entity, null))).ToList();
-            return Run("INSERT INTO " + typeof(T).Name + " (" + string.Join(", ", _columns) + ") VALUES (" + string.Join(", ", _values) + ")", Execute);
+            PropertyInfo[] _columns = Columns();
+            List<string> _values = _columns.Select(s => AddParameter(s.GetValue(entity, null))).ToList();
+            return Run("INSERT INTO " + typeof(T).Name + " (" + string.Join(", ", _columns.Select(s => s.Name)) + ") VALUES (" + string.Join(", ", _values) + ")", Execute);
         }
         public bool Update(T entity)
         {

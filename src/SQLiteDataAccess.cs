@@ -68,6 +68,10 @@ namespace Privabex.DB.SQLite
                 {
                     this._commandTimeout = _DEFAULT_TIMEOUT;
                 }
+                else
+                {
+                    this._commandTimeout = int.Parse(ConfigurationManager.AppSettings[this._TimeoutName]);
+                }
                 return this._commandTimeout;
             }
             set { this._commandTimeout = value; }
@@ -247,7 +251,8 @@ namespace Privabex.DB.SQLite
                             _command.RemoveAt(i);
                         }
                     }
-                    if (_tran != null) { this._tran.Dispose(); }
+                    if (_tran != null) { this._tran.Dispose(); this._tran = null; }
+                    this._transaction = false;
                     this._conn.Close();
                     this._conn.Dispose();
                     IsDispose = true;
@@ -970,7 +975,7 @@ namespace Privabex.DB.SQLite
         {
             SQLiteParameter parameter = new SQLiteParameter();
             parameter.ParameterName = _pObjName;
-            parameter.DbType = ParaAutoDbType(_pObjValue.GetType());
+            parameter.DbType = ParaAutoDbType(_pObjValue == null ? typeof(object) : _pObjValue.GetType());
             parameter.Direction = ParameterDirection.Input;
             parameter.Value = ParaCheckType(_pObjValue);
             _command[CurrentCommand].Parameters.Add(parameter);
@@ -1146,7 +1151,7 @@ namespace Privabex.DB.SQLite
         }
         protected void AddInputDateParameter(string _ParaName, object _Value)
         {
-            string objValue = (string.IsNullOrEmpty(_Value.ToString()) ? string.Empty : DateTime.Parse(_Value.ToString()).ToString());
+            string objValue = (_Value == null || string.IsNullOrEmpty(_Value.ToString()) ? string.Empty : DateTime.Parse(_Value.ToString()).ToString());
             _command[CurrentCommand].Parameters.AddWithValue(_ParaName, objValue);
         }
         //** GET DATAREADER **//
@@ -1339,7 +1344,7 @@ namespace Privabex.DB.SQLite
                     Type _underlyingType = Nullable.GetUnderlyingType(pi.PropertyType);
                     if (_underlyingType != null)
                     {
-                        value = ConvertValue(value, _underlyingType);
+                        value = Convert.IsDBNull(value) ? null : ConvertValue(value, _underlyingType);
                         TypeConverter typeConverter = propDescriptor.Converter;
                         if (typeConverter != null && typeConverter.CanConvertFrom(_underlyingType))
                         {

@@ -51,10 +51,10 @@ namespace Privabex.DB.SQLite
         protected override Tsource ExecuteObjectScalar<Tsource>()
         {
             if (this.OnExecuteScalar == null) return default(Tsource);
-            // The handler's object is cast unboxed: a boxed value must be exactly Tsource (a boxed
-            // long won't cast to int), otherwise InvalidCastException; a null result throws for
-            // non-nullable value types.
-            return (Tsource)this.OnExecuteScalar();
+            // The handler's object is converted, so a boxed long serves an int; a null result gives default.
+            Object _r = this.OnExecuteScalar();
+            if (_r == null || Convert.IsDBNull(_r)) return default(Tsource);
+            return (Tsource)Convert.ChangeType(_r, Nullable.GetUnderlyingType(typeof(Tsource)) ?? typeof(Tsource));
         }
 
         public delegate Tmodel ExecuteObjectRowEventHandler<Tmodel>();

@@ -13,6 +13,11 @@ namespace Privabex.DB.SQLite.Tests
         public DateTime? Born { get; set; }
     }
 
+    public class Score
+    {
+        public int? Points { get; set; }
+    }
+
     /// <summary>
     /// The test class is itself a caller's DAO: it derives from SQLiteDataAccess and works on a
     /// SQLite file in a temporary folder, seeded with three people.
@@ -68,13 +73,17 @@ namespace Privabex.DB.SQLite.Tests
         [Fact]
         public void NonQueryTakesInputParameters()
         {
-            SetupCommandText("UPDATE Person SET Name = @name WHERE Active = @active");
+            SetupCommandText("UPDATE Person SET Name = @name, Born = @born WHERE Active = @active");
             CreateInputParameter("@name", "Zed");
+            CreateInputParameter("@born", null);
             CreateInputParameter("@active", 1);
             Assert.True(ExecuteNonQuery());
             Assert.True(IsSuccess);
             Assert.Equal(2, RowsAffected);
-            Assert.Equal(2, ExecuteScalarText<int>("SELECT COUNT(1) FROM Person WHERE Name = 'Zed'"));
+            Assert.Equal(2, ExecuteScalarText<int>("SELECT COUNT(1) FROM Person WHERE Name = 'Zed' AND Born IS NULL"));
+            SetupCommandText("UPDATE Person SET Born = @born WHERE Id = 2");
+            AddInputDateParameter("@born", null);
+            Assert.True(ExecuteNonQuery());
         }
 
         [Fact]
@@ -104,6 +113,7 @@ namespace Privabex.DB.SQLite.Tests
             Assert.Null(_people[1].Born);
             Assert.Equal("Bob", GetDataDictionarys("SELECT * FROM Person ORDER BY Id")[1]["Name"]);
             Assert.Equal(3, ExecuteRowText<Person>("SELECT * FROM Person WHERE Id = 3").Id);
+            Assert.Null(ExecuteRowText<Score>("SELECT NULL AS Points").Points);
             Assert.Equal(3, GetDataSet("SELECT * FROM Person").Tables[0].Rows.Count);
             Assert.True(ExecuteReaderText("SELECT * FROM Person WHERE Id = 1"));
             Assert.True(ReaderRead());

@@ -29,6 +29,7 @@ namespace Privabex.DB.SQLite.Tests
             List<Dictionary<string, object>> _rows = new List<Dictionary<string, object>>();
             Dictionary<string, object> _row = new Dictionary<string, object>();
             DataSet _ds = new DataSet();
+            object _count = 5L;
             _builder.OnExecute += () => { _sql.Add(_builder.GetSql()); return true; };
             _builder.OnExecuteObject += () => { _sql.Add(_builder.GetSql()); return _people; };
             _builder.OnExecutePageObject += (int pagenumber, int pagesize, out int maxitem) => { maxitem = pagenumber * pagesize; return _people; };
@@ -36,7 +37,7 @@ namespace Privabex.DB.SQLite.Tests
             _builder.OnExecuteDictionary += () => _rows;
             _builder.OnExecutePageDictionary += (int pagenumber, int pagesize, out int maxitem) => { maxitem = 7; return _rows; };
             _builder.OnExecuteDictionaryRow += () => _row;
-            _builder.OnExecuteScalar += () => { _sql.Add(_builder.GetSql()); return 5; };
+            _builder.OnExecuteScalar += () => { _sql.Add(_builder.GetSql()); return _count; };
             _builder.OnExecuteDataSet += () => _ds;
             Assert.True(_builder.Where(x => x.Id == 1).Delete());
             Assert.Same(_people, _builder.ToList());
@@ -50,6 +51,8 @@ namespace Privabex.DB.SQLite.Tests
             Assert.Equal(5, _builder.Count());
             Assert.Same(_ds, _builder.ToDataSet());
             Assert.Equal(new[] { "DELETE FROM Person WHERE Id = @p0", "SELECT * FROM Person", "SELECT COUNT(1) FROM Person" }, _sql);
+            _count = null;
+            Assert.Equal(0, _builder.Count());
         }
 
         [Fact]

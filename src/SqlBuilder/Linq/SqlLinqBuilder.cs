@@ -148,8 +148,7 @@ namespace Privabex.DB.SqlBuilder.Linq
             {
                 case ExpressionType.AndAlso:
                 case ExpressionType.OrElse:
-                    BinaryExpression _logic = (BinaryExpression)node;
-                    return "(" + Translate(_logic.Left) + (node.NodeType == ExpressionType.AndAlso ? " AND " : " OR ") + Translate(_logic.Right) + ")";
+                    return "(" + Compare((BinaryExpression)node, node.NodeType == ExpressionType.AndAlso ? " AND " : " OR ") + ")";
                 case ExpressionType.Equal:
                 case ExpressionType.NotEqual:
                     BinaryExpression _equal = (BinaryExpression)node;
@@ -157,7 +156,7 @@ namespace Privabex.DB.SqlBuilder.Linq
                     {
                         return Translate(IsNull(_equal.Right) ? _equal.Left : _equal.Right) + (node.NodeType == ExpressionType.Equal ? " IS NULL" : " IS NOT NULL");
                     }
-                    return Translate(_equal.Left) + (node.NodeType == ExpressionType.Equal ? " = " : " <> ") + Translate(_equal.Right);
+                    return Compare(_equal, node.NodeType == ExpressionType.Equal ? " = " : " <> ");
                 case ExpressionType.LessThan:
                     return Compare((BinaryExpression)node, " < ");
                 case ExpressionType.LessThanOrEqual:

@@ -1390,7 +1390,7 @@ namespace Privabex.DB.SQLite
             {
                 if (value is DBNull)
                 {
-                    return (bool?)null;
+                    return null;
                 }
                 if (value.ToString() == "T" || value.ToString() == "Y" || value.ToString() == "1" || value.ToString().ToUpper() == "TRUE" || value.ToString().ToUpper() == "YES")
                 {
@@ -1476,13 +1476,11 @@ namespace Privabex.DB.SQLite
         protected byte[] ToVarBinary(Stream BinaryStream, int StreamLength)
         {
             BinaryReader br = new BinaryReader(BinaryStream);
-            byte[] blob = br.ReadBytes((Int32)StreamLength);
-            return blob;
+            return br.ReadBytes(StreamLength);
         }
         protected DateTime ToDateTime(string DateString)
         {
-            DateTime _r = DateTime.ParseExact(DateString, "dd/MM/yyyy", CultureInfo.InvariantCulture);
-            return _r;
+            return DateTime.ParseExact(DateString, "dd/MM/yyyy", CultureInfo.InvariantCulture);
         }
         protected string ToShortDateString(string DateString)
         {
@@ -1504,8 +1502,7 @@ namespace Privabex.DB.SQLite
         {
             if (!string.IsNullOrEmpty(DateString))
             {
-                var _result = DateTime.ParseExact(DateString, DateFormat, CultureInfo.CurrentCulture);
-                return _result.ToShortDateString();
+                return DateTime.ParseExact(DateString, DateFormat, CultureInfo.CurrentCulture).ToShortDateString();
             }
             return string.Empty;
         }

@@ -1323,7 +1323,6 @@ namespace Privabex.DB.SQLite
             _Reader.RemoveAt(CurrentReader);
             CurrentReader = _Reader.Count - 1;
             _command[CurrentCommand].Dispose();
-            _command[CurrentCommand].Dispose();
             _command.RemoveAt(CurrentCommand);
             CurrentCommand = _command.Count - 1;
             return false;

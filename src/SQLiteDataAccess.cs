@@ -1151,7 +1151,7 @@ namespace Privabex.DB.SQLite
         }
         protected void AddInputDateParameter(string _ParaName, object _Value)
         {
-            string objValue = (_Value == null || string.IsNullOrEmpty(_Value.ToString()) ? string.Empty : DateTime.Parse(_Value.ToString()).ToString());
+            string objValue = (_Value == null || string.IsNullOrEmpty(_Value.ToString()) ? string.Empty : DateTime.Parse(_Value.ToString()).ToString("yyyy-MM-dd HH:mm:ss"));
             _command[CurrentCommand].Parameters.AddWithValue(_ParaName, objValue);
         }
         //** GET DATAREADER **//

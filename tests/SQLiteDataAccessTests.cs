@@ -84,6 +84,10 @@ namespace Privabex.DB.SQLite.Tests
             SetupCommandText("UPDATE Person SET Born = @born WHERE Id = 2");
             AddInputDateParameter("@born", null);
             Assert.True(ExecuteNonQuery());
+            SetupCommandText("UPDATE Person SET Born = @born WHERE Id = 3");
+            AddInputDateParameter("@born", new DateTime(2024, 3, 4, 5, 6, 7));
+            Assert.True(ExecuteNonQuery());
+            Assert.Equal(new DateTime(2024, 3, 4, 5, 6, 7), GetDataReaders("SELECT * FROM Person WHERE Id = 3")[0].Born);
         }
 
         [Fact]

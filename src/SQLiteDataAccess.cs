@@ -329,7 +329,10 @@ namespace Privabex.DB.SQLite
                 throw new Exception("Methods only sql text");
             }
             string sql = _command[CurrentCommand].CommandText;
-            maxitem = ExecuteScalarText<int>(string.Format(Template_CountItem, sql));
+            SQLiteParameterCollection _params = _command[CurrentCommand].Parameters;
+            SetupCommandText(string.Format(Template_CountItem, sql));
+            foreach (SQLiteParameter _p in _params) { _command[CurrentCommand].Parameters.Add(_p.Clone()); }
+            maxitem = ExecuteScalar<int>();
             var offsert = (pagenumber - 1) * pagesize;
             var takeItems = pagesize;
             ////** calcutate fix take **//

@@ -134,6 +134,11 @@ namespace Privabex.DB.SQLite.Tests
             Assert.True(ExecutePageReaderText("SELECT * FROM Person ORDER BY Id", 2, 2, out _max));
             Assert.Equal(3, _max);
             Assert.Equal(new[] { 3 }, GetDataReaders().ConvertAll(s => s.Id));
+            SetupCommandText("SELECT * FROM Person WHERE Id > @min ORDER BY Id");
+            CreateInputParameter("@min", 1);
+            Assert.True(ExecutePageReader(2, 1, out _max));
+            Assert.Equal(2, _max);
+            Assert.Equal(new[] { 3 }, GetDataReaders().ConvertAll(s => s.Id));
         }
 
         [Fact]
